@@ -40,5 +40,33 @@ namespace ChestLink
             InventoryElement hovered = grid != null ? grid.GetHoveredElement() : null;
             return hovered == null ? null : grid.GetInventory()?.GetItemAt(hovered.Position.x, hovered.Position.y);
         }
+
+        // ------------------------------------------------------------------
+        // Lock markers on the pack's slots
+        // ------------------------------------------------------------------
+
+        private const string MarkerName = "ChestLink.LockMarker";
+
+        [HarmonyPatch(typeof(InventoryGrid), "UpdateGui")]
+        private static class UpdateGuiPatch
+        {
+            private static void Postfix(InventoryGrid __instance)
+            {
+                if (__instance != InventoryGui.instance.m_playerGrid) return;
+                Inventory inv = __instance.GetInventory();
+                foreach (InventoryElement element in __instance.m_elements)
+                {
+                    bool show = Plugin.ShowLockMarkers.Value && IsLocked(inv.GetItemAt(element.Position.x, element.Position.y));
+                    Transform marker = element.m_go.transform.Find(MarkerName);
+                    if (marker == null && show)
+                    {
+                        marker = new GameObject(MarkerName).transform;
+                        marker.SetParent(element.m_go.transform);
+                        marker.gameObject.AddComponent<TMPro.TextMeshProUGUI>().text = "L";
+                    }
+                    if (marker != null) marker.gameObject.SetActive(show);
+                }
+            }
+        }
     }
 }

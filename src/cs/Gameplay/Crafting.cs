@@ -24,7 +24,7 @@ namespace ChestLink
 
         /// <summary>A requirement applies when it names an item and its
         /// upgrader flag matches the current station.</summary>
-        private static bool Applies(Piece.Requirement req, CraftingStation station)
+        internal static bool Applies(Piece.Requirement req, CraftingStation station)
         {
             if (!req.m_resItem) return false;
             if (station != null && station.m_upgrader != req.m_upgraderResource) return false;
