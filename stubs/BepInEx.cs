@@ -10,17 +10,16 @@ using BepInEx.Logging;
 
 namespace BepInEx
 {
-    [AttributeUsage(AttributeTargets.Class)]
     public class BepInPlugin : Attribute
     {
-        public string GUID, Name, Version;
-        public BepInPlugin(string GUID, string Name, string Version) { this.GUID = GUID; this.Name = Name; this.Version = Version; }
+        public string GUID, Name;
+        public BepInPlugin(string GUID, string Name, string Version) { this.GUID = GUID; this.Name = Name; }
     }
 
     public class BaseUnityPlugin : UnityEngine.MonoBehaviour
     {
-        public ConfigFile Config { get; }
-        public ManualLogSource Logger { get; }
+        public ConfigFile Config;
+        public ManualLogSource Logger;
 
         protected BaseUnityPlugin()
         {
@@ -45,60 +44,40 @@ namespace BepInEx.Configuration
 {
     public class ConfigDescription
     {
-        public string Description { get; }
-        public AcceptableValueBase AcceptableValues { get; }
-        public ConfigDescription(string description, AcceptableValueBase acceptableValues = null) { Description = description; AcceptableValues = acceptableValues; }
+        public string Description;
+        public AcceptableValueBase AcceptableValues;
+        public ConfigDescription(string description, AcceptableValueBase acceptableValues = null) => (Description, AcceptableValues) = (description, acceptableValues);
     }
 
     public abstract class AcceptableValueBase { }
 
     public class AcceptableValueRange<T> : AcceptableValueBase
     {
-        public T MinValue { get; }
-        public T MaxValue { get; }
-        public AcceptableValueRange(T minValue, T maxValue) { MinValue = minValue; MaxValue = maxValue; }
+        public T MinValue, MaxValue;
+        public AcceptableValueRange(T minValue, T maxValue) => (MinValue, MaxValue) = (minValue, maxValue);
     }
 
-    public abstract class ConfigEntryBase
+    public class ConfigEntry<T>
     {
-        public string Section, Key;
-        public ConfigDescription Description { get; internal set; }
-        internal abstract string Text { get; }
-    }
-
-    public class ConfigEntry<T> : ConfigEntryBase
-    {
-        internal ConfigFile File;
+        internal ConfigFile _file;
         internal T _value;
-        internal override string Text => Convert.ToString(_value, CultureInfo.InvariantCulture);
-
-        public T Value
-        {
-            get => _value;
-            set { _value = value; File.Save(); }
-        }
-
-        internal void Parse(string text) =>
-            _value = typeof(T).IsEnum ? (T)Enum.Parse(typeof(T), text) : (T)Convert.ChangeType(text, typeof(T), CultureInfo.InvariantCulture);
+        public ConfigDescription Description;
+        public T Value { get => _value; set { _value = value; _file.Save(); } }
     }
 
     public class ConfigFile
     {
         private readonly string _path;
-        private readonly Dictionary<string, string> _read = new Dictionary<string, string>();
-        private readonly List<ConfigEntryBase> _entries = new List<ConfigEntryBase>();
+        private readonly Dictionary<string, string> _read = new();
+        private readonly List<(string section, string description, string key, Func<object> value)> _entries = new();
 
         public ConfigFile(string path)
         {
             _path = path;
-            if (!File.Exists(path)) return;
             string section = "";
-            foreach (string line in File.ReadAllLines(path).Select(l => l.Trim()))
-            {
+            foreach (string line in File.Exists(path) ? File.ReadAllLines(path) : new string[0])
                 if (line.StartsWith("[")) section = line.Trim('[', ']');
-                else if (!line.StartsWith("#") && line.Contains("="))
-                    _read[section + "." + line.Split('=')[0].Trim()] = line.Substring(line.IndexOf('=') + 1).Trim();
-            }
+                else if (line.Contains(" = ")) _read[section + "." + line.Split('=')[0].Trim()] = line.Split('=')[1].Trim();
         }
 
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, string description) =>
@@ -106,9 +85,10 @@ namespace BepInEx.Configuration
 
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, ConfigDescription configDescription)
         {
-            var entry = new ConfigEntry<T> { Section = section, Key = key, Description = configDescription, File = this, _value = defaultValue };
-            if (_read.TryGetValue(section + "." + key, out string text)) entry.Parse(text);
-            _entries.Add(entry);
+            var entry = new ConfigEntry<T> { _file = this, _value = defaultValue, Description = configDescription };
+            if (_read.TryGetValue(section + "." + key, out string text))
+                entry._value = (T)(typeof(T).IsEnum ? Enum.Parse(typeof(T), text) : Convert.ChangeType(text, typeof(T), CultureInfo.InvariantCulture));
+            _entries.Add((section, configDescription.Description, key, () => entry._value));
             Save();
             return entry;
         }
@@ -116,8 +96,8 @@ namespace BepInEx.Configuration
         public void Save()
         {
             Directory.CreateDirectory(Path.GetDirectoryName(_path));
-            File.WriteAllLines(_path, _entries.GroupBy(e => e.Section).SelectMany(g => new[] { "[" + g.Key + "]", "" }
-                .Concat(g.SelectMany(e => new[] { "## " + e.Description.Description, e.Key + " = " + e.Text, "" }))));
+            File.WriteAllLines(_path, _entries.GroupBy(e => e.section).SelectMany(g => new[] { $"[{g.Key}]" }
+                .Concat(g.SelectMany(e => new[] { "", "## " + e.description, e.key + " = " + Convert.ToString(e.value(), CultureInfo.InvariantCulture) })).Append("")));
         }
     }
 }

@@ -6,10 +6,7 @@ using UnityEngine;
 
 namespace ChestLink
 {
-    /// <summary>
-    /// BepInEx entry point: binds the settings, applies the Harmony patches and
-    /// attaches the settings window and the info panels.
-    /// </summary>
+    /// <summary>Binds the settings, applies the patches, attaches the window and panels.</summary>
     [BepInPlugin(Guid, "ChestLink", "1.0.0")]
     internal class Plugin : BaseUnityPlugin
     {
@@ -27,29 +24,25 @@ namespace ChestLink
         {
             Log = Logger;
 
-            ModEnabled = Config.Bind("General", "ModEnabled", true, "Deposit, item lock, crafting, cooking and smelting from chests.");
-            ConfigMenuKey = Config.Bind("General", "ConfigMenuKey", KeyCode.F7, "Opens and closes the settings window.");
-
-            DepositRange = Range("DepositRange", "Chests within this distance take deposits.");
-            CraftingRange = Range("CraftingRange", "Chests within this distance supply crafting and cooking.");
-            SmelterRange = Range("SmelterRange", "Chests within this distance supply smelters.");
-
-            DepositKey = Config.Bind("Deposit", "DepositKey", KeyCode.G, "Deposits the pack into nearby chests that already hold each item.");
-            SkipEquipped = Config.Bind("Deposit", "SkipEquipped", true, "Equipped items stay in the pack.");
-            SkipHotbar = Config.Bind("Deposit", "SkipHotbar", true, "The hotbar (top row) stays in the pack.");
-            IncludeCartsAndShips = Config.Bind("Deposit", "IncludeCartsAndShips", false, "Carts and ships count as chests.");
-            LockModifier = Config.Bind("Deposit", "LockModifier", KeyCode.LeftAlt, "Held with LockKey to lock the hovered item.");
-            LockKey = Config.Bind("Deposit", "LockKey", KeyCode.L, "Locks or unlocks the hovered item; locked items are never deposited.");
-
-            CraftFromChests = Config.Bind("Crafting", "CraftFromChests", true, "Crafting and upgrading use nearby chests.");
-            RequireStation = Config.Bind("Crafting", "RequireStation", false, "Only while using a crafting station.");
-            CookFromChests = Config.Bind("Crafting", "CookFromChests", true, "Cooking stations take raw food from nearby chests.");
-            SmelterFromChests = Config.Bind("Crafting", "SmelterFromChests", true, "SmelterModifier + E fills a smelter from nearby chests.");
-            SmelterModifier = Config.Bind("Crafting", "SmelterModifier", KeyCode.LeftShift, "Held while using a smelter to fill it.");
-
-            ShowRequirementPanel = Config.Bind("Display", "ShowRequirementPanel", true, "Pack and chest amounts while crafting.");
-            ShowSmelterPanel = Config.Bind("Display", "ShowSmelterPanel", true, "Chest stock of a smelter's fuel and ores.");
-            ShowLockMarkers = Config.Bind("Display", "ShowLockMarkers", true, "Marks locked items in the pack.");
+            ModEnabled = Config.Bind("General", "ModEnabled", true, "Master switch.");
+            ConfigMenuKey = Config.Bind("General", "ConfigMenuKey", KeyCode.F7, "Opens the settings window.");
+            DepositRange = Range("DepositRange", "Deposit range.");
+            CraftingRange = Range("CraftingRange", "Crafting and cooking range.");
+            SmelterRange = Range("SmelterRange", "Smelter range.");
+            DepositKey = Config.Bind("Deposit", "DepositKey", KeyCode.G, "Deposits the pack.");
+            SkipEquipped = Config.Bind("Deposit", "SkipEquipped", true, "Keep equipped items.");
+            SkipHotbar = Config.Bind("Deposit", "SkipHotbar", true, "Keep the hotbar.");
+            IncludeCartsAndShips = Config.Bind("Deposit", "IncludeCartsAndShips", false, "Use carts and ships.");
+            LockModifier = Config.Bind("Deposit", "LockModifier", KeyCode.LeftAlt, "Held to lock an item.");
+            LockKey = Config.Bind("Deposit", "LockKey", KeyCode.L, "Locks the hovered item.");
+            CraftFromChests = Config.Bind("Crafting", "CraftFromChests", true, "Craft from chests.");
+            RequireStation = Config.Bind("Crafting", "RequireStation", false, "Only at a station.");
+            CookFromChests = Config.Bind("Crafting", "CookFromChests", true, "Cook from chests.");
+            SmelterFromChests = Config.Bind("Crafting", "SmelterFromChests", true, "Fill smelters from chests.");
+            SmelterModifier = Config.Bind("Crafting", "SmelterModifier", KeyCode.LeftShift, "Held to fill a smelter.");
+            ShowRequirementPanel = Config.Bind("Display", "ShowRequirementPanel", true, "Requirement panel.");
+            ShowSmelterPanel = Config.Bind("Display", "ShowSmelterPanel", true, "Smelter panel.");
+            ShowLockMarkers = Config.Bind("Display", "ShowLockMarkers", true, "Lock markers.");
 
             if (_harmony == null)
             {
@@ -63,7 +56,7 @@ namespace ChestLink
         }
 
         private ConfigEntry<float> Range(string key, string description) =>
-            Config.Bind("Ranges", key, 15f, new ConfigDescription(description + " Meters.", new AcceptableValueRange<float>(1f, 50f)));
+            Config.Bind("Ranges", key, 15f, new ConfigDescription(description, new AcceptableValueRange<float>(1f, 50f)));
 
         private void Update()
         {

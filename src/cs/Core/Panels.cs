@@ -2,33 +2,25 @@ using UnityEngine;
 
 namespace ChestLink
 {
-    /// <summary>
-    /// Requirement panel: needed, pack and chest amounts of the recipe that
-    /// the crafting panel shows.
-    /// </summary>
+    /// <summary>Needed, pack and chest amounts of the recipe that the crafting panel shows.</summary>
     internal class RequirementPanel : MonoBehaviour
     {
         private const int WindowId = 1128811596;
-
-        /// <summary>Seconds after the crafting panel's last refresh that the panel stays.</summary>
-        private const float ShowSeconds = 0.5f;
 
         private Rect _rect = new Rect(20f, 120f, 320f, 10f);
 
         private void OnGUI()
         {
-            if (!Plugin.ShowRequirementPanel.Value || !Crafting.Active(Player.m_localPlayer) ||
-                Time.time - Crafting.ShownTime > ShowSeconds) return;
-            _rect = GUILayout.Window(WindowId, _rect, DrawWindow, "Requirements (pack + chests)");
+            if (Plugin.ShowRequirementPanel.Value && Crafting.Active(Player.m_localPlayer) && Time.time - Crafting.ShownTime <= 0.5f)
+                _rect = GUILayout.Window(WindowId, _rect, DrawWindow, "Requirements (pack + chests)");
         }
 
         private void DrawWindow(int id)
         {
             Player player = Player.m_localPlayer;
-            CraftingStation station = player.GetCurrentCraftingStation();
             foreach (Piece.Requirement req in Crafting.ShownRequirements)
             {
-                if (!Crafting.Applies(req, station)) continue;
+                if (!Crafting.Applies(req, player.GetCurrentCraftingStation())) continue;
                 string name = req.m_resItem.m_itemData.m_shared.m_name;
                 GUILayout.Label(Localization.instance.Localize(name) + ": need " + req.GetAmount(Crafting.ShownQuality) * Crafting.ShownMultiplier +
                     ", pack " + player.GetInventory().CountItems(name) + ", chests " + Crafting.ChestCount(player, name));
@@ -36,30 +28,25 @@ namespace ChestLink
         }
     }
 
-    /// <summary>
-    /// Smelter panel: chest stock of the fuel and the ores of the smelter
-    /// that the player looks at.
-    /// </summary>
+    /// <summary>Chest stock of the fuel and ores of the smelter that the player looks at.</summary>
     internal class SmelterPanel : MonoBehaviour
     {
         private const int WindowId = 1128811597;
 
         private Rect _rect = new Rect(20f, 360f, 320f, 10f);
-        private Smelter _smelter;
 
         private void OnGUI()
         {
-            Player player = Player.m_localPlayer;
-            GameObject hover = player != null ? player.GetHoverObject() : null;
-            _smelter = hover != null ? hover.GetComponentInParent<Smelter>() : null;
-            if (!Plugin.ModEnabled.Value || !Plugin.ShowSmelterPanel.Value || _smelter == null) return;
-            _rect = GUILayout.Window(WindowId, _rect, DrawWindow, "Smelter (chests)");
+            GameObject hover = Player.m_localPlayer != null ? Player.m_localPlayer.GetHoverObject() : null;
+            Smelter smelter = hover != null ? hover.GetComponentInParent<Smelter>() : null;
+            if (Plugin.ModEnabled.Value && Plugin.ShowSmelterPanel.Value && smelter != null)
+                _rect = GUILayout.Window(WindowId, _rect, id => DrawWindow(smelter), "Smelter (chests)");
         }
 
-        private void DrawWindow(int id)
+        private static void DrawWindow(Smelter smelter)
         {
-            Line("Fuel", _smelter.m_fuelItem);
-            foreach (Smelter.ItemConversion c in _smelter.m_conversion) Line("Ore", c.m_from);
+            Line("Fuel", smelter.m_fuelItem);
+            foreach (Smelter.ItemConversion c in smelter.m_conversion) Line("Ore", c.m_from);
         }
 
         private static void Line(string kind, ItemDrop item)
