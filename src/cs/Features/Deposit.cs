@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 
 namespace ChestLink
@@ -13,7 +14,7 @@ namespace ChestLink
             ItemDrop.ItemData dragItem = InventoryGui.instance != null ? InventoryGui.instance.m_dragItem : null;
 
             // Snapshot: moving items reorders the list while we iterate.
-            var candidates = new System.Collections.Generic.List<ItemDrop.ItemData>();
+            var candidates = new List<ItemDrop.ItemData>();
             foreach (ItemDrop.ItemData it in playerInv.GetAllItems())
             {
                 if (ItemLock.IsLocked(it) || it == dragItem) continue;
