@@ -9,12 +9,12 @@ using static Scene;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-public class JobTests
+public class PluginTests
 {
     private ItemDrop _wood;
     private Inventory _pack;
 
-    public JobTests() => New();
+    public PluginTests() => New();
 
     private void New()
     {
